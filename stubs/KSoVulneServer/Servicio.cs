@@ -56,7 +56,7 @@ namespace KSoVulneServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             RecsOut = Count;
-            return Proveedor(ProviderName) + "|" + CommandText + "|" + string.Join("|", Params);
+            return Proveedor(ProviderName) + "|" + CommandText.Trim() + "|" + string.Join("|", Params);
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)
