@@ -133,15 +133,24 @@ namespace KSoVulneBD.Tests
             object owner = null;
             Assert.Equal("Clientes||p", servidor.AS_GetRecords("Clientes", 1, out recsOut, 0, "", ref parametros, ref owner));
 
-            Reabrir("ana:secreto");
-            object dataOut;
-            string error;
-            Assert.Equal(0, servidor.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
-            Assert.Equal(new object[] { "select 1" }, (object[])dataOut);
-
             Reabrir("luis:clave");
             COMException ex = Assert.Throws<COMException>(() => servidor.AS_GetRecords("Clientes", 1, out recsOut, 0, "", ref parametros, ref owner));
             Assert.Contains("El usuario o la contraseña no son válidos", ex.Message);
+
+            // Mono reports this dropped connection as a time-out, after which the server may already
+            // have run a statement or applied an update: those are not sent again.
+            Reabrir("ana:secreto");
+            object dataOut;
+            string error;
+            ex = Assert.Throws<COMException>(() => servidor.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
+            Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
+
+            servidor.Set_Appserver("localhost", puerto.ToString());
+            Entrar();
+            Reabrir("ana:secreto");
+            int errores;
+            ex = Assert.Throws<COMException>(() => servidor.AS_ApplyUpdates("Clientes", new byte[] { 1 }, -1, out errores, ref owner));
+            Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
         }
 
         [Fact]

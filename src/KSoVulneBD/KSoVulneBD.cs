@@ -81,15 +81,9 @@ namespace KSoVulneBD
                 }
                 return ret;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (ret == null)
-                {
-                    return DBNull.Value;
-                }
-                return ret; 
+                throw new COMException(ex.GetType().FullName + Message);
             }
 
             catch (Exception ex)
@@ -531,16 +525,9 @@ namespace KSoVulneBD
                 return ret;
             }
 
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object[] data_in = (object[])pDataIN;
-
-                int ret = com.EjecutarSQL(data_in, out data_out, out pStError);
-
-                pDataOUT = data_out;
-
-                return ret;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
 
             catch (Exception ex)
