@@ -18,8 +18,8 @@ namespace KSoVulneBD
         private Object g_data_in;
         private Object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KSoVulne()
@@ -29,7 +29,7 @@ namespace KSoVulneBD
         private void InicializaServer()
         {
 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -39,12 +39,12 @@ namespace KSoVulneBD
 
       
         
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
 
-            com = new ServiceWrapper<IKSoVulneWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKSoVulneWCF>(servidor, puerto).Channel;
 
 
 
