@@ -448,8 +448,7 @@ namespace KSoVulneBD
             {
                 object[] data_in = (object[])pDataIN;
 
-                int ret = com.GenerarRMT(data_in);
-                return ret;
+                return com.GenerarRMT(data_in);
             }
 
             catch (System.ServiceModel.FaultException ex)
@@ -544,7 +543,7 @@ namespace KSoVulneBD
                 if (((IClientChannel)com).State == CommunicationState.Faulted)
                 { ((IClientChannel)com).Abort(); }
                 else
-                { ((ICommunicationObject)(IClientChannel)com).Close(); }
+                { ((IClientChannel)com).Close(); }
 
 
             }
